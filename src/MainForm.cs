@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.InteropServices;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
@@ -329,5 +330,14 @@ namespace SwfScrollPlayer
     {
         public string path { set; get; }
         public int duration { set; get; }
+    }
+
+    public class ConfigInfo
+    {
+        public int x { set; get; }
+        public int y { set; get; }
+        public int width { set; get; }
+        public int height { set; get; }
+        public List<SwfItem> swfs { set; get; }
     }
 }
