@@ -47,6 +47,9 @@ namespace SwfScrollPlayer
                 SetWindow();
 
                 //播放swf动画
+                // PlaySwf's loop calls Invoke at once, which needs the window handle that
+                // Application.Run would create only later.
+                CreateHandle();
                 PlaySwf();
 
                 //接收CE发送过来的消息

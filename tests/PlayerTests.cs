@@ -39,6 +39,11 @@ namespace SwfScrollPlayer.Tests
             return (T)Form.Invoke(new Func<T>(() => read(Form)));
         }
 
+        public string Movie()
+        {
+            return OnForm(f => ((AxShockwaveFlash)f.Controls["SwfContent"]).Movie);
+        }
+
         public void Dispose()
         {
             Form.Invoke(new Action(Form.Close));
@@ -59,6 +64,21 @@ namespace SwfScrollPlayer.Tests
         {
             Assert.Equal(new Rectangle(30, 40, 320, 200), player.OnForm(f => f.Bounds));
             Assert.True(player.OnForm(f => f.TopMost));
+        }
+
+        [Fact]
+        public void MoviesPlayInOrderRoundAndRound()
+        {
+            string seen = player.Movie();
+            for (DateTime end = DateTime.Now.AddSeconds(20); !seen.Contains("a.swfb.swfc.swfa.swf") && DateTime.Now < end; Thread.Sleep(20))
+            {
+                string movie = player.Movie();
+                if (!seen.EndsWith(movie))
+                {
+                    seen += movie;
+                }
+            }
+            Assert.Contains("a.swfb.swfc.swfa.swf", seen);
         }
     }
 }
