@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using AxShockwaveFlashObjects;
+using CE;
 using Xunit;
 
 namespace SwfScrollPlayer.Tests
@@ -44,6 +45,17 @@ namespace SwfScrollPlayer.Tests
             return OnForm(f => ((AxShockwaveFlash)f.Controls["SwfContent"]).Movie);
         }
 
+        // Waits at most the given seconds for another movie to start, and returns the one playing then.
+        public string NextMovie(double seconds)
+        {
+            string movie = Movie();
+            for (DateTime end = DateTime.Now.AddSeconds(seconds); Movie() == movie && DateTime.Now < end; )
+            {
+                Thread.Sleep(20);
+            }
+            return Movie();
+        }
+
         public void Dispose()
         {
             Form.Invoke(new Action(Form.Close));
@@ -70,15 +82,27 @@ namespace SwfScrollPlayer.Tests
         public void MoviesPlayInOrderRoundAndRound()
         {
             string seen = player.Movie();
-            for (DateTime end = DateTime.Now.AddSeconds(20); !seen.Contains("a.swfb.swfc.swfa.swf") && DateTime.Now < end; Thread.Sleep(20))
+            for (int i = 0; i < 5; i++)
             {
-                string movie = player.Movie();
-                if (!seen.EndsWith(movie))
-                {
-                    seen += movie;
-                }
+                seen += player.NextMovie(10);
             }
             Assert.Contains("a.swfb.swfc.swfa.swf", seen);
+        }
+
+        // The test plays CE's part. a.swf plays 5 s, so a movie within 3 s of its start comes from a command.
+        [Fact]
+        public void CeStepsForwardAndBackRoundTheList()
+        {
+            for (int i = 0; i < 3 && player.NextMovie(10) != "a.swf"; i++)
+            {
+            }
+            Assert.True(Ce.Send(2));
+            Assert.Equal("b.swf", player.NextMovie(3));
+            for (int i = 0; i < 3 && player.NextMovie(10) != "a.swf"; i++)
+            {
+            }
+            Assert.True(Ce.Send(1));
+            Assert.Equal("c.swf", player.NextMovie(3));
         }
     }
 }
