@@ -56,6 +56,14 @@ namespace SwfScrollPlayer.Tests
             return Movie();
         }
 
+        // Waits, through at most three changes, until the given movie starts afresh.
+        public void AwaitStartOf(string movie)
+        {
+            for (int i = 0; i < 3 && NextMovie(10) != movie; i++)
+            {
+            }
+        }
+
         public void Dispose()
         {
             Form.Invoke(new Action(Form.Close));
@@ -93,14 +101,10 @@ namespace SwfScrollPlayer.Tests
         [Fact]
         public void CeStepsForwardAndBackRoundTheList()
         {
-            for (int i = 0; i < 3 && player.NextMovie(10) != "a.swf"; i++)
-            {
-            }
+            player.AwaitStartOf("a.swf");
             Assert.True(Ce.Send(2));
             Assert.Equal("b.swf", player.NextMovie(3));
-            for (int i = 0; i < 3 && player.NextMovie(10) != "a.swf"; i++)
-            {
-            }
+            player.AwaitStartOf("a.swf");
             Assert.True(Ce.Send(1));
             Assert.Equal("c.swf", player.NextMovie(3));
         }
