@@ -29,8 +29,8 @@ namespace SwfScrollPlayer
         {
             InitializeComponent();
             KeyPress += MainForm_KeyPress;
-            Controls["SwfContent"].MouseEnter += SwfContent_MouseEnter;
-            Controls["SwfContent"].MouseLeave += SwfContent_MouseLeave;
+            SwfContent.MouseEnter += SwfContent_MouseEnter;
+            SwfContent.MouseLeave += SwfContent_MouseLeave;
             // With no config path the constructor returns early, so TopMost is not set here and no
             // playback starts.
             if (args.Length == 0)
